@@ -84,7 +84,7 @@ namespace json2api
                 foreach (properties _p in def.list)
                 {
 
-                    string type = _p.typ == "boolean" ? "false" : _p.typ == "integer" ? "0" : "''";
+                    string type = _p.typ == "boolean" ? "false" : _p.typ == "number" ? "0" : "''";
                     List<string> param = new List<string>();
                     if (def.required != null && def.required.Where(h => h.Equals(_p.name)).FirstOrDefault() != null)
                     {
@@ -292,7 +292,7 @@ export class {0}`
             {
                 this.name = o.Name;
                 this.typ = swagger2api.getProp(o, "type");
-                this.tittle = swagger2api.getProp(o, "tittle");
+                this.tittle = swagger2api.getProp(o, "title");
                 this._max = Convert.ToInt32(swagger2api.getProp(o, "maxLength"));
                 this._min = Convert.ToInt32(swagger2api.getProp(o, "minLength"));
                 this._format = swagger2api.getProp(o, "format");
